@@ -551,6 +551,9 @@ namespace ini032818
             StringFormat formato = new StringFormat();
             formato.Alignment = StringAlignment.Near;
             formato.LineAlignment = StringAlignment.Near;
+            // Each line fits its one-line rectangle; without NoClip libgdiplus drops the lines below
+            // the top of a printer page.
+            formato.FormatFlags = StringFormatFlags.NoClip;
             // Assumes the 7-point font fits the page; the line count is the page height divided by
             // the height of one line.
             lineasPagina = ev.MarginBounds.Height / printFont.GetHeight(ev.Graphics);
@@ -579,7 +582,7 @@ namespace ini032818
                         ev.Graphics.DrawImage(qrCode, imagenRectangulo);
                         imprimioLogo = true;
                     }
-                    
+                    ev.HasMorePages = false;
                     break;
                 }
 
@@ -615,7 +618,8 @@ namespace ini032818
                 if (contenidoLinea != null)
                 {
                     // contenidoLinea is never null here, so each page that ends on the line limit
-                    // requests another page, and reading continues from the same stream.
+                    // requests another page, and reading continues from the same stream; the end of
+                    // the stream clears the request above.
                     ev.HasMorePages = true;
                 }
                 else

@@ -278,9 +278,7 @@ namespace ini032818
                                     else
                                     {
                                         // All detail rows are checked before anything is laid out,
-                                        // so no partial receipt is built. The message at the
-                                        // empty-description check reuses the wording for the SAT
-                                        // seal.
+                                        // so no partial receipt is built.
                                         foreach (DataRow item in dtDetalle.Rows)
                                         {
                                             if (Double.IsNaN(Convert.ToDouble(item[0].ToString().Trim())))
@@ -295,7 +293,7 @@ namespace ini032818
                                             }
                                             if (string.IsNullOrEmpty(item[1].ToString().Trim()))
                                             {
-                                                configuracion.oLog.AgregaLog("El sello original del SAT no puede quedar vacío.", false);
+                                                configuracion.oLog.AgregaLog("La descripción del artículo no puede quedar vacía.", false);
                                                 return;
                                             }
                                         }

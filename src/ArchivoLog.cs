@@ -23,7 +23,7 @@ namespace ini032818
         /// </summary>
         public void CreaLog(string fileName, string mensaje)
         {
-            mensaje = string.Format(DateTime.Now.ToString() + ":" + mensaje);
+            mensaje = DateTime.Now.ToString() + ":" + mensaje;
             using (StreamWriter w = new StreamWriter(fileName))
             {
                 w.Write(mensaje.ToString());

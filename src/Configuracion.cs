@@ -288,9 +288,10 @@ namespace ini032818
         }
 
         /// <summary>
-        /// numeroCopias is not used; one print job is sent.
+        /// numeroCopias is not used; one print job is sent. Returns false when the job failed and
+        /// its exception was logged.
         /// </summary>
-        public void ImprimeTicketsGrafico(int numeroCopias, string impresora)
+        public bool ImprimeTicketsGrafico(int numeroCopias, string impresora)
         {
             try
             {
@@ -319,12 +320,13 @@ namespace ini032818
                 streamToPrint = new StreamReader(_archivoTicket);
                 pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
                 pd.Print();
-
+                return true;
 
             }
             catch (Exception ex)
             {
                 oLog.AgregaLog(ex.Message, false);
+                return false;
             }
             finally
             {
@@ -452,8 +454,7 @@ namespace ini032818
         }
 
         /// <summary>
-        /// Only whole TotalColumna-wide pieces are added, so a text shorter than one column adds
-        /// nothing and a partial last piece is dropped.
+        /// Adds the text in TotalColumna-wide pieces, the last one padded with blanks.
         /// </summary>
         public void AgregaUnaColumna(string texto)
         {
@@ -462,6 +463,8 @@ namespace ini032818
             int renglon = 0;
 
             longitud = texto.Length / TotalColumna;
+            if (texto.Length % TotalColumna > 0)
+                longitud++;
             if (texto.Length > TotalColumna)
             {
                 Array.Resize(ref arreglo, TotalColumna + 1);
@@ -482,9 +485,8 @@ namespace ini032818
         }
 
         /// <summary>
-        /// texto1 is cut into whole TotalColumna pieces and texto2 is joined to the first piece
-        /// only. With width 40 and TotalColumna 27, "Descripción" (11) divided by 27 gives 0, so no
-        /// line is added.
+        /// texto1 is cut into TotalColumna pieces, the last one padded with blanks, and texto2 is
+        /// joined to the first piece only.
         /// </summary>
         public void AgregaDosColumnas(string texto1, string texto2, bool izquierda1 = true, bool izquierda2 = true)
         {
@@ -493,6 +495,8 @@ namespace ini032818
             int renglon = 0;
 
             longitud = texto1.Length / TotalColumna;
+            if (texto1.Length % TotalColumna > 0)
+                longitud++;
             if (texto1.Length > TotalColumna)
             {
                 Array.Resize(ref arreglo, TotalColumna + 1);
@@ -572,14 +576,15 @@ namespace ini032818
                     {
                         Image qrCode;
                         // GeneraQRCode returns null for an empty sQR or when encoding fails, and
-                        // DrawImage then throws; the exception is logged by ImprimeTicketsGrafico.
+                        // then the ticket is printed without the QR code.
                         qrCode = GeneraQRCode(sQR, QRCodeEncoder.ENCODE_MODE.BYTE, 4, 8, QRCodeEncoder.ERROR_CORRECTION.Q);
                         imagenRectangulo.Width = 113;
                         imagenRectangulo.Height = 113;
                         // The QR code is drawn at x 70 with y left at the value of the previous
                         // rectangle, which may sit over the last line.
                         imagenRectangulo.X = 70;
-                        ev.Graphics.DrawImage(qrCode, imagenRectangulo);
+                        if (qrCode != null)
+                            ev.Graphics.DrawImage(qrCode, imagenRectangulo);
                         imprimioLogo = true;
                     }
                     ev.HasMorePages = false;
@@ -591,6 +596,7 @@ namespace ini032818
                 // characters, then the remainder on the next line.
                 if (contenidoLinea.Length > _totalCaracteres)
                 {
+                    printFont.Dispose();
                     if (negritas.Contains(contenidoLinea))
                         printFont = new Font("Lucida Console", 7, FontStyle.Underline);
                     else
@@ -606,6 +612,7 @@ namespace ini032818
                 {
                     contenidoLinea1 = contenidoLinea;
                 }
+                printFont.Dispose();
                 if (negritas.Contains(contenidoLinea1))
                     printFont = new Font("Lucida Console", 7, FontStyle.Underline);
                 else

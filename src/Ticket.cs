@@ -47,8 +47,8 @@ namespace ini032818
 
             palabras1 = Environment.GetCommandLineArgs();
 
-            // With no argument this index is out of range, and the exception is not caught here.
-            rutaParametros = palabras1[1];
+            // With no argument the path is empty, so ValidaRuta refuses it below.
+            rutaParametros = palabras1.Length > 1 ? palabras1[1] : "";
             MensajeEstatus("Revisando archivo de parámetros");
             if (!ValidaRuta(rutaParametros, ref mensajeLog))
             {
@@ -78,20 +78,20 @@ namespace ini032818
                     rutaLog = palabras[1].Trim();
                     sEncabezado = palabras[2].Trim();
                     sDetalle = palabras[3].Trim();
-                    // Tests the untrimmed value, so a line holding only a newline counts as
-                    // filled. The same holds for the two checks below.
-                    if (string.IsNullOrEmpty(palabras[1]))
+                    // Tests the trimmed value, so a line holding only a newline counts as empty.
+                    // The same holds for the two checks below.
+                    if (string.IsNullOrEmpty(rutaLog))
                         CreaLog(configuracion.sLog_ruta, "La ruta del archivo de Log no puede quedar vacía");
                     else
                     {
                         sCadena = directorio + "\\" + rutaLog;
                         // All later messages go to this log inside the base directory.
                         configuracion.oLog.NombreArchivo = sCadena;
-                        if (string.IsNullOrEmpty(palabras[2]))
+                        if (string.IsNullOrEmpty(sEncabezado))
                         {
                             configuracion.oLog.AgregaLog("La ruta del archivo del encabezado no puede quedar vacía", false);
                         }
-                        else if (string.IsNullOrEmpty(palabras[3]))
+                        else if (string.IsNullOrEmpty(sDetalle))
                         {
                             configuracion.oLog.AgregaLog("La ruta del archivo del detalle no puede quedar vacía", false);
                         }
@@ -114,7 +114,7 @@ namespace ini032818
                                 mensajeLog = "Parámetros Encabezado. No cuenta con registros";
                                 configuracion.oLog.AgregaLog(mensajeLog, false);
                             }
-                            else if (dtEncabezado.Columns.Count < 25)
+                            else if (dtEncabezado.Columns.Count < 28)
                             {
                                 mensajeLog = "Parámetros Encabezado. Número de parámetros incorrectos";
                                 configuracion.oLog.AgregaLog(mensajeLog, false);
@@ -146,11 +146,11 @@ namespace ini032818
                                 _cadenaQR = dr[21].ToString().Trim();
                                 configuracion.sQR = _cadenaQR;
                                 configuracion.impresora = _impresora;
-                                _subTotal = Convert.ToDouble(dr[22].ToString().Trim());
-                                _ieps1 = Convert.ToDouble(dr[23].ToString().Trim());
-                                _ieps2 = Convert.ToDouble(dr[24].ToString().Trim());
-                                _iva = Convert.ToDouble(dr[25].ToString().Trim());
-                                _cantidad = Convert.ToDouble(dr[26].ToString().Trim());
+                                _subTotal = ConvierteNumero(dr[22].ToString().Trim());
+                                _ieps1 = ConvierteNumero(dr[23].ToString().Trim());
+                                _ieps2 = ConvierteNumero(dr[24].ToString().Trim());
+                                _iva = ConvierteNumero(dr[25].ToString().Trim());
+                                _cantidad = ConvierteNumero(dr[26].ToString().Trim());
                                 _Leyenda = dr[27].ToString().Trim();
 
                                 // Only the first empty field is reported. Each check stops the run
@@ -281,12 +281,12 @@ namespace ini032818
                                         // so no partial receipt is built.
                                         foreach (DataRow item in dtDetalle.Rows)
                                         {
-                                            if (Double.IsNaN(Convert.ToDouble(item[0].ToString().Trim())))
+                                            if (Double.IsNaN(ConvierteNumero(item[0].ToString().Trim())))
                                             {
                                                 configuracion.oLog.AgregaLog("La cantidad de artiículo debe de ser numérica.", false);
                                                 return;
                                             }
-                                            if (Double.IsNaN(Convert.ToDouble(item[2].ToString().Trim())))
+                                            if (Double.IsNaN(ConvierteNumero(item[2].ToString().Trim())))
                                             {
                                                 configuracion.oLog.AgregaLog("La cantidad de artiículo debe de ser numérica.", false);
                                                 return;
@@ -317,7 +317,6 @@ namespace ini032818
                                         }
 
                                         //Se agregan los conceptos e importes
-                                        configuracion.AgregaDosColumnas("Subtotal $:", _subTotal.ToString("N2"), true, false);
                                         configuracion.AgregaTotal("Subtotal $:", _subTotal);
                                         configuracion.AgregaTotal("IEPS1 $:", _ieps1);
                                         configuracion.AgregaTotal("IEPS2 $:", _ieps2);
@@ -330,10 +329,10 @@ namespace ini032818
 
                                         MensajeEstatus("Imprimiendo ticket");
                                         //Se imprime el ticket
-                                        configuracion.ImprimeTicketsGrafico(1, _impresora);
                                         // Closing the form ends Application.Run, which also ends
-                                        // the program.
-                                        this.Close();
+                                        // the program; a failed print leaves it open.
+                                        if (configuracion.ImprimeTicketsGrafico(1, _impresora))
+                                            this.Close();
                                     }
 
                                 }
@@ -342,6 +341,16 @@ namespace ini032818
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Converts as Convert.ToDouble does, but text that is not a number gives NaN, which the
+        /// numeric checks then report.
+        /// </summary>
+        public static double ConvierteNumero(string sTexto)
+        {
+            double numero;
+            return Double.TryParse(sTexto, out numero) ? numero : Double.NaN;
         }
 
         public void MensajeEstatus(string sMensaje)
@@ -370,7 +379,7 @@ namespace ini032818
         {
             DateTime fecha;
             fecha = DateTime.Now;
-            sMensaje = string.Format(sMensaje + " ({0})", fecha, "G").ToString() + Convert.ToChar(13).ToString();
+            sMensaje = sMensaje + string.Format(" ({0})", fecha, "G").ToString() + Convert.ToChar(13).ToString();
             sFileName = sFileName.Trim();
             File.WriteAllText(sFileName, sMensaje);
         }

@@ -64,6 +64,7 @@ namespace ini032818.Tests
             Assert.False(File.Exists(carpeta + "errores.log"));
             string[] lineas = File.ReadAllLines(carpeta + "ticket.txt");
             Assert.Equal("                FACTURA", lineas[0]);
+            Assert.Equal("Descripción                      Importe", lineas[10]);
             Assert.Contains("2 Refresco de cola 600 ml          40.00", lineas);
             int articulo = Array.IndexOf(lineas, "12345 Galletas surtidas con ch");
             Assert.Equal("ocolat                             60.00", lineas[articulo + 1]);
@@ -71,6 +72,14 @@ namespace ini032818.Tests
             Assert.Equal(Uuid, lineas[Array.IndexOf(lineas, "Folio Fiscal:") + 1]);
             int sello = Array.IndexOf(lineas, "Sello Original del SAT:");
             Assert.Equal(new[] { Sello.Substring(0, 40), Sello.Substring(40, 40), Sello.Substring(80) }, new[] { lineas[sello + 1], lineas[sello + 2], lineas[sello + 3] });
+
+            // No QR text: the receipt is printed without the QR code.
+            string[] encabezado = Encabezado();
+            encabezado[21] = "";
+            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
+            Assert.True(Ejecuta(carpeta + "params.txt", 60));
+            Assert.False(File.Exists(carpeta + "errores.log"));
+            Assert.True(File.Exists(carpeta + "ticket.txt"));
         }
 
         [Fact]
@@ -82,26 +91,39 @@ namespace ini032818.Tests
             Assert.False(Ejecuta(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), 10));
             Assert.Contains("no es válida", File.ReadAllText(logPrograma));
 
-            // An empty header field.
+            // An empty header field, a header short of its last field, and a subtotal that is no number.
             string[] encabezado = Encabezado();
             encabezado[2] = "";
             string carpeta = Prepara(encabezado, "1,Agua,10.00\n");
             Assert.False(Ejecuta(carpeta + "params.txt", 10));
             Assert.Contains("El folio del sistema no puede quedar vacío.", File.ReadAllText(carpeta + "errores.log"));
             Assert.False(File.Exists(carpeta + "ticket.txt"));
+            encabezado = Encabezado();
+            Array.Resize(ref encabezado, 27);
+            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
+            Assert.False(Ejecuta(carpeta + "params.txt", 10));
+            Assert.Contains("Parámetros Encabezado. Número de parámetros incorrectos", File.ReadAllText(carpeta + "errores.log"));
+            encabezado = Encabezado();
+            encabezado[22] = "cien";
+            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
+            Assert.False(Ejecuta(carpeta + "params.txt", 10));
+            Assert.Contains("El subtotal debe de ser numérico.", File.ReadAllText(carpeta + "errores.log"));
 
-            // An item without a description.
+            // An item without a description, and a quantity that is no number.
             carpeta = Prepara(Encabezado(), "1,Agua,10.00\n1,,5.00\n");
             Assert.False(Ejecuta(carpeta + "params.txt", 10));
             Assert.Contains("La descripción del artículo no puede quedar vacía.", File.ReadAllText(carpeta + "errores.log"));
             Assert.False(File.Exists(carpeta + "ticket.txt"));
+            carpeta = Prepara(Encabezado(), "dos,Agua,10.00\n");
+            Assert.False(Ejecuta(carpeta + "params.txt", 10));
+            Assert.Contains("La cantidad de artiículo debe de ser numérica.", File.ReadAllText(carpeta + "errores.log"));
 
-            // No QR text: the print fails and ImprimeTicketsGrafico logs it.
+            // A printer that does not exist: the print fails and ImprimeTicketsGrafico logs it.
             encabezado = Encabezado();
-            encabezado[21] = "";
+            encabezado[0] = "NoExiste";
             carpeta = Prepara(encabezado, "1,Agua,10.00\n");
-            Ejecuta(carpeta + "params.txt", 60);
-            Assert.Contains("image", File.ReadAllText(carpeta + "errores.log"));
+            Assert.False(Ejecuta(carpeta + "params.txt", 10));
+            Assert.True(File.Exists(carpeta + "errores.log"));
         }
     }
 }

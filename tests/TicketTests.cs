@@ -55,6 +55,18 @@ namespace ini032818.Tests
             }
         }
 
+        /// <summary>
+        /// Runs on the header and detail given: the window must stay open, the log must hold the
+        /// message and no receipt may be written.
+        /// </summary>
+        static void Rechaza(string[] encabezado, string detalle, string mensaje)
+        {
+            string carpeta = Prepara(encabezado, detalle);
+            Assert.False(Ejecuta(carpeta + "params.txt", 10));
+            Assert.Contains(mensaje, File.ReadAllText(carpeta + "errores.log"));
+            Assert.False(File.Exists(carpeta + "ticket.txt"));
+        }
+
         [Fact]
         public void ImprimeElRecibo()
         {
@@ -94,34 +106,22 @@ namespace ini032818.Tests
             // An empty header field, a header short of its last field, and a subtotal that is no number.
             string[] encabezado = Encabezado();
             encabezado[2] = "";
-            string carpeta = Prepara(encabezado, "1,Agua,10.00\n");
-            Assert.False(Ejecuta(carpeta + "params.txt", 10));
-            Assert.Contains("El folio del sistema no puede quedar vacío.", File.ReadAllText(carpeta + "errores.log"));
-            Assert.False(File.Exists(carpeta + "ticket.txt"));
+            Rechaza(encabezado, "1,Agua,10.00\n", "El folio del sistema no puede quedar vacío.");
             encabezado = Encabezado();
             Array.Resize(ref encabezado, 27);
-            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
-            Assert.False(Ejecuta(carpeta + "params.txt", 10));
-            Assert.Contains("Parámetros Encabezado. Número de parámetros incorrectos", File.ReadAllText(carpeta + "errores.log"));
+            Rechaza(encabezado, "1,Agua,10.00\n", "Parámetros Encabezado. Número de parámetros incorrectos");
             encabezado = Encabezado();
             encabezado[22] = "cien";
-            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
-            Assert.False(Ejecuta(carpeta + "params.txt", 10));
-            Assert.Contains("El subtotal debe de ser numérico.", File.ReadAllText(carpeta + "errores.log"));
+            Rechaza(encabezado, "1,Agua,10.00\n", "El subtotal debe de ser numérico.");
 
             // An item without a description, and a quantity that is no number.
-            carpeta = Prepara(Encabezado(), "1,Agua,10.00\n1,,5.00\n");
-            Assert.False(Ejecuta(carpeta + "params.txt", 10));
-            Assert.Contains("La descripción del artículo no puede quedar vacía.", File.ReadAllText(carpeta + "errores.log"));
-            Assert.False(File.Exists(carpeta + "ticket.txt"));
-            carpeta = Prepara(Encabezado(), "dos,Agua,10.00\n");
-            Assert.False(Ejecuta(carpeta + "params.txt", 10));
-            Assert.Contains("La cantidad de artiículo debe de ser numérica.", File.ReadAllText(carpeta + "errores.log"));
+            Rechaza(Encabezado(), "1,Agua,10.00\n1,,5.00\n", "La descripción del artículo no puede quedar vacía.");
+            Rechaza(Encabezado(), "dos,Agua,10.00\n", "La cantidad de artiículo debe de ser numérica.");
 
             // A printer that does not exist: the print fails and ImprimeTicketsGrafico logs it.
             encabezado = Encabezado();
             encabezado[0] = "NoExiste";
-            carpeta = Prepara(encabezado, "1,Agua,10.00\n");
+            string carpeta = Prepara(encabezado, "1,Agua,10.00\n");
             Assert.False(Ejecuta(carpeta + "params.txt", 10));
             Assert.True(File.Exists(carpeta + "errores.log"));
         }

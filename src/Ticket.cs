@@ -30,7 +30,7 @@ namespace ini032818
         /// </summary>
         private void imprimirFactura()
         {
-            string[] palabras, palabras1;
+            string[] lineas, argumentos;
             string rutaLog;
             string mensajeLog = "";
             string rutaParametros;
@@ -41,14 +41,14 @@ namespace ini032818
             DataTable dtDetalle;
             Csv _csv = new Csv();
             double _subTotal, _ieps1, _ieps2, _iva;
-            double _cantidad = 0;
-            string _impresora, _paginaWeb, _folio, _numFactura, _UUID, _emisorUUID, _emisorRFC, _receptorUUID, _receptorRFC, _Cantidad, _lugarExpedicion, _fechaHoraExpedicion, _NumSerieCertCSD, _NumSerieCertSAT, _FechaHoraCertificacion, _RegimenFiscal, _Formapago, _Condiciones, _CadenaOriginalCompSAT, _SelloCFDI, _SelloSAT, _Leyenda;
+            double _total = 0;
+            string _impresora, _paginaWeb, _folio, _numFactura, _UUID, _emisorRazonSocial, _emisorRFC, _receptorRazonSocial, _receptorRFC, _cantidadLetra, _lugarExpedicion, _fechaHoraExpedicion, _NumSerieCertCSD, _NumSerieCertSAT, _FechaHoraCertificacion, _RegimenFiscal, _Formapago, _Condiciones, _CadenaOriginalCompSAT, _SelloCFDI, _SelloSAT, _Leyenda;
             string _cadenaQR = "";
 
-            palabras1 = Environment.GetCommandLineArgs();
+            argumentos = Environment.GetCommandLineArgs();
 
             // With no argument the path is empty, so ValidaRuta refuses it below.
-            rutaParametros = palabras1.Length > 1 ? palabras1[1] : "";
+            rutaParametros = argumentos.Length > 1 ? argumentos[1] : "";
             MensajeEstatus("Revisando archivo de parámetros");
             if (!ValidaRuta(rutaParametros, ref mensajeLog))
             {
@@ -63,21 +63,21 @@ namespace ini032818
                 // The parameter file has one entry per carriage-return line, in this order: base
                 // path, log file name, header file, detail file. With CRLF the leading line feed
                 // is removed by Trim.
-                palabras = sParametros.Split(Convert.ToChar(13));
-                if (palabras.Length < 4)
+                lineas = sParametros.Split(Convert.ToChar(13));
+                if (lineas.Length < 4)
                 {
                     mensajeLog = "Parámetros. Número de parámetros incorrectos";
                     CreaLog(configuracion.sLog_ruta, mensajeLog);
                 }
                 else
                 {
-                    configuracion.sRuta = palabras[0].Trim();
+                    configuracion.sRuta = lineas[0].Trim();
                     // Drops the last character of the base path, which must end in a separator
                     // such as "C:\data\"; the "\\" joins below then produce single separators.
                     string directorio = configuracion.sRuta.Remove(configuracion.sRuta.Length - 1);
-                    rutaLog = palabras[1].Trim();
-                    sEncabezado = palabras[2].Trim();
-                    sDetalle = palabras[3].Trim();
+                    rutaLog = lineas[1].Trim();
+                    sEncabezado = lineas[2].Trim();
+                    sDetalle = lineas[3].Trim();
                     // Tests the trimmed value, so a line holding only a newline counts as empty.
                     // The same holds for the two checks below.
                     if (string.IsNullOrEmpty(rutaLog))
@@ -127,11 +127,11 @@ namespace ini032818
                                 _folio = dr[2].ToString().Trim();
                                 _numFactura = dr[3].ToString().Trim();
                                 _UUID = dr[4].ToString().Trim();
-                                _emisorUUID = dr[5].ToString().Trim();
+                                _emisorRazonSocial = dr[5].ToString().Trim();
                                 _emisorRFC = dr[6].ToString().Trim();
-                                _receptorUUID = dr[7].ToString().Trim();
+                                _receptorRazonSocial = dr[7].ToString().Trim();
                                 _receptorRFC = dr[8].ToString().Trim();
-                                _Cantidad = dr[9].ToString().Trim();
+                                _cantidadLetra = dr[9].ToString().Trim();
                                 _lugarExpedicion = dr[10].ToString().Trim();
                                 _fechaHoraExpedicion = dr[11].ToString().Replace("\"", "").Trim();
                                 _NumSerieCertCSD = dr[12].ToString().Trim().Replace("\"", "");
@@ -150,7 +150,7 @@ namespace ini032818
                                 _ieps1 = ConvierteNumero(dr[23].ToString().Trim());
                                 _ieps2 = ConvierteNumero(dr[24].ToString().Trim());
                                 _iva = ConvierteNumero(dr[25].ToString().Trim());
-                                _cantidad = ConvierteNumero(dr[26].ToString().Trim());
+                                _total = ConvierteNumero(dr[26].ToString().Trim());
                                 _Leyenda = dr[27].ToString().Trim();
 
                                 // Only the first empty field is reported. Each check stops the run
@@ -171,7 +171,7 @@ namespace ini032818
                                 {
                                     configuracion.oLog.AgregaLog("El folio fiscal (UUID) no puede quedar vacío.", false);
                                 }
-                                else if (string.IsNullOrEmpty(_emisorUUID))
+                                else if (string.IsNullOrEmpty(_emisorRazonSocial))
                                 {
                                     configuracion.oLog.AgregaLog("El folio fiscal del emisor no puede quedar vacío.", false);
                                 }
@@ -179,7 +179,7 @@ namespace ini032818
                                 {
                                     configuracion.oLog.AgregaLog("El RFC del emisor no puede quedar vacío.", false);
                                 }
-                                else if (string.IsNullOrEmpty(_receptorUUID))
+                                else if (string.IsNullOrEmpty(_receptorRazonSocial))
                                 {
                                     configuracion.oLog.AgregaLog("El folio fiscal del receptor no puede quedar vacío.", false);
                                 }
@@ -187,7 +187,7 @@ namespace ini032818
                                 {
                                     configuracion.oLog.AgregaLog("El RFC del receptor no puede quedar vacío.", false);
                                 }
-                                else if (string.IsNullOrEmpty(_Cantidad))
+                                else if (string.IsNullOrEmpty(_cantidadLetra))
                                 {
                                     configuracion.oLog.AgregaLog("La cantidad con letra no puede quedar vacía.", false);
                                 }
@@ -255,7 +255,7 @@ namespace ini032818
                                 {
                                     configuracion.oLog.AgregaLog("El IVA debe de ser numérico.", false);
                                 }
-                                else if (Double.IsNaN(_cantidad))
+                                else if (Double.IsNaN(_total))
                                 {
                                     configuracion.oLog.AgregaLog("El importe total debe de ser numérico.", false);
                                 }
@@ -303,7 +303,7 @@ namespace ini032818
                                         // the column heading and then reset for the items.
                                         configuracion.TotalColumna = configuracion.TotalCaracteres - 13;
                                         //Se agrega el encabezado
-                                        configuracion.AgregaEncabezado("FACTURA", _paginaWeb, _folio, _emisorUUID, _emisorRFC, _receptorUUID, _receptorRFC);
+                                        configuracion.AgregaEncabezado("FACTURA", _paginaWeb, _folio, _emisorRazonSocial, _emisorRFC, _receptorRazonSocial, _receptorRFC);
                                         configuracion.AgregaDosColumnas("Descripción", "Importe", true, false);
                                         // At 40 characters this leaves a 30-character description
                                         // column plus a 10-character amount, matching
@@ -321,9 +321,9 @@ namespace ini032818
                                         configuracion.AgregaTotal("IEPS1 $:", _ieps1);
                                         configuracion.AgregaTotal("IEPS2 $:", _ieps2);
                                         configuracion.AgregaTotal("IVA $:", _iva);
-                                        configuracion.AgregaTotal("Total $:", _cantidad);
+                                        configuracion.AgregaTotal("Total $:", _total);
                                         configuracion.AgregaRenglon("Son: ");
-                                        configuracion.AgregaRenglon(_Cantidad);
+                                        configuracion.AgregaRenglon(_cantidadLetra);
                                         //Se agrega el pie de factura
                                         configuracion.AgregaPie(_numFactura, _UUID, _lugarExpedicion, _fechaHoraExpedicion, _NumSerieCertCSD, _NumSerieCertSAT, _FechaHoraCertificacion, _RegimenFiscal, _Formapago, _Condiciones, _CadenaOriginalCompSAT, _SelloCFDI, _SelloSAT, _Leyenda);
 

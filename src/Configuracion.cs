@@ -302,14 +302,11 @@ namespace ini032818
 
                 //se prepara el documento a imprimir
                 PrintDocument pd = new PrintDocument();
-                // Not used; the margins applied are the ones set just below.
-                Margins margins = new Margins(0, 0, 0, 0);
                 pd.PrinterSettings.PrinterName = impresora;
 
 
                 //se preparan los margenes
-                Margins x = new Margins(0, 0, 0, 0);
-                pd.DefaultPageSettings.Margins = x;
+                pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
                 //se escribe el archivo con el formato de ticket
                 _archivoTicket = Path.Combine(sRuta, _archivoTicket);
@@ -639,7 +636,7 @@ namespace ini032818
         }
 
         /// <summary>
-        /// iEscala is not used. The encode mode set first is replaced right away by oCodificacion.
+        /// iEscala is not used.
         /// </summary>
         public Image GeneraQRCode(string sCadena, QRCodeEncoder.ENCODE_MODE oCodificacion, int iEscala, int iVersion, QRCodeEncoder.ERROR_CORRECTION oNivelCorreccion)
         {
@@ -654,7 +651,6 @@ namespace ini032818
             {
                 try
                 {
-                    codigoQR.QRCodeEncodeMode = QRCodeEncoder.ENCODE_MODE.BYTE;
                     codigoQR.QRCodeVersion = iVersion;
                     codigoQR.QRCodeEncodeMode = oCodificacion;
                     codigoQR.QRCodeErrorCorrect = oNivelCorreccion;

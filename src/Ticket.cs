@@ -34,8 +34,7 @@ namespace ini032818
             string rutaLog;
             string mensajeLog = "";
             string rutaParametros;
-            string sCadena, sParametros, sEncabezado, sDetalle;
-            string urlQR = AppDomain.CurrentDomain.BaseDirectory + "\\qr.png";
+            string sParametros, sEncabezado, sDetalle;
             Configuracion configuracion = new Configuracion();
             DataTable dtEncabezado;
             DataTable dtDetalle;
@@ -84,9 +83,8 @@ namespace ini032818
                         CreaLog(configuracion.sLog_ruta, "La ruta del archivo de Log no puede quedar vacía");
                     else
                     {
-                        sCadena = directorio + "\\" + rutaLog;
                         // All later messages go to this log inside the base directory.
-                        configuracion.oLog.NombreArchivo = sCadena;
+                        configuracion.oLog.NombreArchivo = directorio + "\\" + rutaLog;
                         if (string.IsNullOrEmpty(sEncabezado))
                         {
                             configuracion.oLog.AgregaLog("La ruta del archivo del encabezado no puede quedar vacía", false);

@@ -26,7 +26,7 @@ namespace ini032818
             mensaje = DateTime.Now.ToString() + ":" + mensaje;
             using (StreamWriter w = new StreamWriter(fileName))
             {
-                w.Write(mensaje.ToString());
+                w.Write(mensaje);
             }
         }
 

@@ -175,12 +175,12 @@ namespace ini032818
             string[] arreglo = null;
 
             texto = Codifica(texto);
-            arreglo = texto.Split(Convert.ToChar(13));
+            arreglo = texto.Split('\r');
 
             for (renglon = 0; renglon <= arreglo.Length - 1; renglon++)
             {
                 texto = arreglo[renglon].Trim();
-                espacios = Convert.ToInt32((_totalCaracteres.Value - texto.Length) / 2) + texto.Length;
+                espacios = (_totalCaracteres.Value - texto.Length) / 2 + texto.Length;
                 // A part longer than the width produces a negative value here; it is clamped to 0
                 // and PadLeft then leaves the text as it is.
                 if (espacios < 0)
@@ -202,7 +202,7 @@ namespace ini032818
         public void AgregaSalto(int totalRenglones)
         {
             for (int r = 0; r <= totalRenglones; r++)
-                _renglones.Add(Convert.ToChar(13));
+                _renglones.Add('\r');
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace ini032818
 
         public void AgregaSubrayado()
         {
-            AgregaRenglon("-".PadLeft((_totalCaracteres.Value), Convert.ToChar("-")));
+            AgregaRenglon("-".PadLeft((_totalCaracteres.Value), '-'));
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace ini032818
             {
                 // Padding to twice the column width lets the two Substring calls below run without
                 // going out of range.
-                renglonCompleto = renglonCompleto.PadRight(TotalColumna * 2, Convert.ToChar(" "));
+                renglonCompleto = renglonCompleto.PadRight(TotalColumna * 2, ' ');
                 renglon = renglonCompleto.Substring(TotalColumna, TotalColumna);
                 renglonCompleto = renglonCompleto.Substring(0, TotalColumna);
                 this.AgregaRenglon(renglonCompleto);
@@ -377,7 +377,7 @@ namespace ini032818
             string columna1 = null;
             string columna2 = null;
             columna2 = nombre;
-            columna2 = columna2.PadRight(TotalColumna * 2, Convert.ToChar(" "));
+            columna2 = columna2.PadRight(TotalColumna * 2, ' ');
             columna1 = columna2.Substring(TotalColumna, TotalColumna);
             columna2 = columna2.Substring(0, TotalColumna);
             this.AgregaRenglon(columna2);
@@ -472,7 +472,7 @@ namespace ini032818
                 arreglo[0] = texto;
             }
             
-            texto = texto.PadRight(TotalColumna * longitud, Convert.ToChar(" "));
+            texto = texto.PadRight(TotalColumna * longitud, ' ');
             for (renglon = 0; renglon <= longitud - 1; renglon++)
             {
                 arreglo[renglon] = texto.Substring(TotalColumna * renglon, TotalColumna);
@@ -513,7 +513,7 @@ namespace ini032818
             {
                 texto2 = texto2.PadLeft(TotalCaracteres - _totalColumna);
             }           
-            texto1 = texto1.PadRight(TotalColumna * longitud, Convert.ToChar(" "));
+            texto1 = texto1.PadRight(TotalColumna * longitud, ' ');
             for (renglon = 0; renglon <= longitud - 1; renglon++)
             {
                 arreglo[renglon] = texto1.Substring(TotalColumna * renglon, TotalColumna);
@@ -595,15 +595,15 @@ namespace ini032818
                 {
                     printFont.Dispose();
                     if (negritas.Contains(contenidoLinea))
-                        printFont = new Font("Lucida Console", 7, FontStyle.Underline);
+                        printFont = new Font(NombreFuente, TamanoFuente, FontStyle.Underline);
                     else
-                        printFont = new Font("Lucida Console", 7);
-                    contenidoLinea1 = contenidoLinea.Substring(0, (int)_totalCaracteres);
+                        printFont = new Font(NombreFuente, TamanoFuente);
+                    contenidoLinea1 = contenidoLinea.Substring(0, TotalCaracteres);
                     espacio += Convert.ToInt32(printFont.GetHeight(ev.Graphics));
                     imagenRectangulo = new Rectangle(0, espacio, 250, printFont.Height + 20);
                     ev.Graphics.DrawString(contenidoLinea1, printFont, Brushes.Black, imagenRectangulo, formato);
                     lineaX++;
-                    contenidoLinea1 = contenidoLinea.Substring((int)_totalCaracteres);
+                    contenidoLinea1 = contenidoLinea.Substring(TotalCaracteres);
                 }
                 else
                 {
@@ -611,9 +611,9 @@ namespace ini032818
                 }
                 printFont.Dispose();
                 if (negritas.Contains(contenidoLinea1))
-                    printFont = new Font("Lucida Console", 7, FontStyle.Underline);
+                    printFont = new Font(NombreFuente, TamanoFuente, FontStyle.Underline);
                 else
-                    printFont = new Font("Lucida Console", 7);
+                    printFont = new Font(NombreFuente, TamanoFuente);
                 espacio += Convert.ToInt32(printFont.GetHeight(ev.Graphics));
                 imagenRectangulo = new Rectangle(0, espacio, 250, printFont.Height);
                 ev.Graphics.DrawString(contenidoLinea1, printFont, Brushes.Black, imagenRectangulo, formato);

@@ -62,7 +62,7 @@ namespace ini032818
                 // The parameter file has one entry per carriage-return line, in this order: base
                 // path, log file name, header file, detail file. With CRLF the leading line feed
                 // is removed by Trim.
-                lineas = sParametros.Split(Convert.ToChar(13));
+                lineas = sParametros.Split('\r');
                 if (lineas.Length < 4)
                 {
                     mensajeLog = "Parámetros. Número de parámetros incorrectos";
@@ -371,13 +371,12 @@ namespace ini032818
 
         /// <summary>
         /// Overwrites the file with a single timestamped message that ends in a carriage return.
-        /// The "G" argument is ignored by the format string.
         /// </summary>
         public static void CreaLog(string sFileName, string sMensaje)
         {
             DateTime fecha;
             fecha = DateTime.Now;
-            sMensaje = sMensaje + string.Format(" ({0})", fecha, "G").ToString() + Convert.ToChar(13).ToString();
+            sMensaje = sMensaje + string.Format(" ({0})", fecha) + "\r";
             sFileName = sFileName.Trim();
             File.WriteAllText(sFileName, sMensaje);
         }

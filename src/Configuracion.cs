@@ -93,7 +93,7 @@ namespace ini032818
             get { return _horaFinal; }
             set { _horaFinal = value; }
         }
-        private bool imprimioLogo = false;
+        private bool imprimioQR = false;
         StreamReader streamToPrint;
         public string sQR;
         public ArchivoLog oLog = new ArchivoLog();
@@ -102,7 +102,7 @@ namespace ini032818
         /// Lines whose whole text equals one of these labels are printed underlined by
         /// pd_PrintPage; the labels must match the AgregaPie text exactly, accents included.
         /// </summary>
-        private string[] negritas = new string[] { "Folio Fiscal:", "Lugar de Expedición:", "Fecha de Expedición:", "No. de Serie del Certificado del CSD:", "No. de Serie del Certificado del SAT:", "Fecha Hora Certificación:", "Régimen Fiscal:", "Forma de Pago:", "Condiciones:", "Cadena Original Complemento del SAT:", "Sello Original del CFDI:", "Sello Original del SAT:" };
+        private string[] subrayados = new string[] { "Folio Fiscal:", "Lugar de Expedición:", "Fecha de Expedición:", "No. de Serie del Certificado del CSD:", "No. de Serie del Certificado del SAT:", "Fecha Hora Certificación:", "Régimen Fiscal:", "Forma de Pago:", "Condiciones:", "Cadena Original Complemento del SAT:", "Sello Original del CFDI:", "Sello Original del SAT:" };
 
 
         public Configuracion()
@@ -225,7 +225,7 @@ namespace ini032818
 
         /// <summary>
         /// Each label sits on its own line with the value on the next; the label text must stay
-        /// equal to the entries in negritas to keep the underline.
+        /// equal to the entries in subrayados to keep the underline.
         /// </summary>
         public void AgregaPie(string sNumFactura = "", string sUUID = "", string sLugarExp = "", string sFechaExp = "", string sNumCSD = "", string sNumSAT = "", string sFHCert = "", string sRegimenFiscal = "", string sFormaPago = "", string sCondiciones = "", string sCadena = "", string sSelloCFDI = "", string sSelloSAT = "", string sPie = "")
         {
@@ -567,9 +567,9 @@ namespace ini032818
                 contenidoLinea = streamToPrint.ReadLine();
                 if (contenidoLinea == null)
                 {
-                    // imprimioLogo keeps the QR code from being drawn again if another page is
+                    // imprimioQR keeps the QR code from being drawn again if another page is
                     // requested.
-                    if (!imprimioLogo)
+                    if (!imprimioQR)
                     {
                         Image qrCode;
                         // GeneraQRCode returns null for an empty sQR or when encoding fails, and
@@ -582,7 +582,7 @@ namespace ini032818
                         imagenRectangulo.X = 70;
                         if (qrCode != null)
                             ev.Graphics.DrawImage(qrCode, imagenRectangulo);
-                        imprimioLogo = true;
+                        imprimioQR = true;
                     }
                     ev.HasMorePages = false;
                     break;
@@ -594,7 +594,7 @@ namespace ini032818
                 if (contenidoLinea.Length > _totalCaracteres)
                 {
                     printFont.Dispose();
-                    if (negritas.Contains(contenidoLinea))
+                    if (subrayados.Contains(contenidoLinea))
                         printFont = new Font(NombreFuente, TamanoFuente, FontStyle.Underline);
                     else
                         printFont = new Font(NombreFuente, TamanoFuente);
@@ -610,7 +610,7 @@ namespace ini032818
                     contenidoLinea1 = contenidoLinea;
                 }
                 printFont.Dispose();
-                if (negritas.Contains(contenidoLinea1))
+                if (subrayados.Contains(contenidoLinea1))
                     printFont = new Font(NombreFuente, TamanoFuente, FontStyle.Underline);
                 else
                     printFont = new Font(NombreFuente, TamanoFuente);

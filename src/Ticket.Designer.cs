@@ -24,7 +24,7 @@ namespace ini032818
             this.ClientSize = new System.Drawing.Size(284, 261);
             this.Name = "Ticket";
             this.Text = "Form1";
-            this.Load += new System.EventHandler(this.Ticket_Load_1);
+            this.Load += new System.EventHandler(this.Ticket_Load);
             this.ResumeLayout(false);
 
         }

@@ -19,11 +19,6 @@ namespace ini032818
             InitializeComponent();
         }
 
-        private void Ticket_Load(object sender, EventArgs e)
-        {
-           
-        }
-
         /// <summary>
         /// Reads the parameter file named by the first command-line argument. Every failure is
         /// logged and stops the run without printing, and the form then stays open.
@@ -385,7 +380,7 @@ namespace ini032818
         /// This is the handler the designer wires to Load, so the whole run starts as soon as the
         /// form loads.
         /// </summary>
-        private void Ticket_Load_1(object sender, EventArgs e)
+        private void Ticket_Load(object sender, EventArgs e)
         {
             imprimirFactura();
         }
